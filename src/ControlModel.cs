@@ -98,4 +98,28 @@ namespace QuotaControl
             return material;
         }
     }
+
+    [HarmonyLib.HarmonyPatch(typeof(StatsManager), "Start")]
+    internal static class ModuleRegistrationPatch
+    {
+        internal const string AssetName = "Item Quota Control Module";
+
+        private static void Postfix()
+        {
+            Item source;
+            if (!StatsManager.instance.itemDictionary.TryGetValue("Item Upgrade Player Energy", out source))
+            {
+                Log.Error("The game item that the installation module is built from is missing.");
+                return;
+            }
+            Item module = UnityEngine.Object.Instantiate(source);
+            module.prefab = UnityEngine.Object.Instantiate(source.prefab);
+            module.prefab.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(module.prefab);
+            ControlModel.Apply(module.prefab);
+            module.itemAssetName = AssetName;
+            module.itemName = "Quota Control";
+            StatsManager.instance.itemDictionary[AssetName] = module;
+        }
+    }
 }

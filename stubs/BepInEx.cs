@@ -1,0 +1,38 @@
+// Stand-in for BepInEx: the plug-in attribute, its base class and its logger, printing to the console.
+using System;
+using System.Reflection;
+using UnityEngine;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute
+    {
+        public string GUID { get; }
+        public string Name { get; }
+        public string Version { get; }
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
+            this.GUID = GUID;
+            this.Name = Name;
+            this.Version = Version;
+        }
+    }
+
+    public abstract class BaseUnityPlugin : MonoBehaviour
+    {
+        protected Logging.ManualLogSource Logger { get; }
+        protected BaseUnityPlugin() => Logger = new Logging.ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
+    }
+}
+
+namespace BepInEx.Logging
+{
+    public class ManualLogSource
+    {
+        public string SourceName { get; }
+        public ManualLogSource(string sourceName) => SourceName = sourceName;
+        public void LogInfo(object data) => Console.WriteLine($"[Info   :{SourceName}] {data}");
+        public void LogError(object data) => Console.WriteLine($"[Error  :{SourceName}] {data}");
+    }
+}
