@@ -37,7 +37,7 @@ namespace QuotaControl
             ExtractionControl control = PhotonView.Find((int)data.CustomData)?.GetComponent<ExtractionControl>();
             if (control == null) return;
             if (data.Code == PressEvent) control.PressFeedback();
-            else if (IsHost) control.Confirm();
+            else control.Confirm();
         }
     }
 }
