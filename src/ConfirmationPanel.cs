@@ -143,8 +143,7 @@ namespace QuotaControl
         {
             foreach (Material material in materials)
             {
-                Material copy = material;
-                Object.Destroy(copy);
+                Object.Destroy(material);
             }
         }
 
