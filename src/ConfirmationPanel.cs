@@ -40,9 +40,9 @@ namespace QuotaControl
             root.transform.SetParent(point.transform, false);
             root.transform.rotation =
                 Quaternion.Euler(0f, point.transform.eulerAngles.y, 0f);
-            Vector3 chassis = root.transform.lossyScale;
+            Vector3 parentScale = root.transform.lossyScale;
             root.transform.localScale = new Vector3(
-                1f / chassis.x, 1f / chassis.y, 1f / chassis.z);
+                1f / parentScale.x, 1f / parentScale.y, 1f / parentScale.z);
             ConfirmationPanel panel = root.AddComponent<ConfirmationPanel>();
             panel.control = control;
 

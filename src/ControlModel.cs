@@ -31,9 +31,9 @@ namespace QuotaControl
             model.layer = layer;
             model.transform.SetParent(prefab.transform, false);
             model.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
-            Vector3 chassis = prefab.transform.lossyScale;
+            Vector3 parentScale = prefab.transform.lossyScale;
             model.transform.localScale = new Vector3(
-                1f / chassis.x, 1f / chassis.y, 1f / chassis.z);
+                1f / parentScale.x, 1f / parentScale.y, 1f / parentScale.z);
             Material GrayBlack = Material(template, new Color(.16f, .19f, .21f));
             Material BlackSteel = Material(template, new Color(.035f, .04f, .045f));
             Material Orange = Material(template, new Color(.72f, .43f, .035f));
