@@ -34,10 +34,10 @@ namespace QuotaControl
             Vector3 parentScale = prefab.transform.lossyScale;
             model.transform.localScale = new Vector3(
                 1f / parentScale.x, 1f / parentScale.y, 1f / parentScale.z);
-            Material GrayBlack = Material(template, new Color(.16f, .19f, .21f));
-            Material BlackSteel = Material(template, new Color(.035f, .04f, .045f));
-            Material Orange = Material(template, new Color(.72f, .43f, .035f));
-            Material Red = Material(template, new Color(.65f, .055f, .025f));
+            Material grayBlack = Material(template, new Color(.16f, .19f, .21f));
+            Material blackSteel = Material(template, new Color(.035f, .04f, .045f));
+            Material orange = Material(template, new Color(.72f, .43f, .035f));
+            Material red = Material(template, new Color(.65f, .055f, .025f));
             void Part(string name, Vector3 position, Vector3 size, Material textured, bool solid)
             {
                 GameObject part = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -50,22 +50,22 @@ namespace QuotaControl
                 UnityEngine.Object.DestroyImmediate(part.GetComponent<BoxCollider>());
             }
 
-            Part("Case", new Vector3(0f, .105f, 0f), new Vector3(.32f, .21f, .16f), GrayBlack, true);
-            Part("Front bezel", new Vector3(0f, .105f, -.086f), new Vector3(.29f, .18f, .012f), BlackSteel, true);
-            Part("Display", new Vector3(-.055f, .14f, -.095f), new Vector3(.13f, .065f, .008f), Orange, false);
-            Part("Confirm key", new Vector3(.085f, .125f, -.105f), new Vector3(.065f, .055f, .025f), Red, true);
+            Part("Case", new Vector3(0f, .105f, 0f), new Vector3(.32f, .21f, .16f), grayBlack, true);
+            Part("Front bezel", new Vector3(0f, .105f, -.086f), new Vector3(.29f, .18f, .012f), blackSteel, true);
+            Part("Display", new Vector3(-.055f, .14f, -.095f), new Vector3(.13f, .065f, .008f), orange, false);
+            Part("Confirm key", new Vector3(.085f, .125f, -.105f), new Vector3(.065f, .055f, .025f), red, true);
             for (int i = 0; i < 3; i++)
                 Part("Status bar", new Vector3(-.09f + i * .035f, .14f, -.101f),
-                    new Vector3(.018f, .035f, .003f), BlackSteel, false);
+                    new Vector3(.018f, .035f, .003f), blackSteel, false);
             for (int i = 0; i < 4; i++)
                 Part("Vent", new Vector3(-.095f + i * .045f, .06f, -.096f),
-                    new Vector3(.025f, .01f, .005f), GrayBlack, false);
+                    new Vector3(.025f, .01f, .005f), grayBlack, false);
             Part("Handle left", new Vector3(-.09f, .23f, 0f),
-                new Vector3(.025f, .04f, .035f), BlackSteel, true);
+                new Vector3(.025f, .04f, .035f), blackSteel, true);
             Part("Handle right", new Vector3(.09f, .23f, 0f),
-                new Vector3(.025f, .04f, .035f), BlackSteel, true);
+                new Vector3(.025f, .04f, .035f), blackSteel, true);
             Part("Carry handle", new Vector3(0f, .255f, 0f),
-                new Vector3(.205f, .025f, .035f), BlackSteel, true);
+                new Vector3(.205f, .025f, .035f), blackSteel, true);
 
             Transform center = prefab.transform.Find("Center of Mass");
             if (center != null)
